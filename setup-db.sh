@@ -6,7 +6,7 @@ cd "$(dirname "$0")"
 
 if [ ! -x /usr/sbin/mariadbd ]; then
     apt-get update
-    apt-get install -y mariadb-server
+    DEBIAN_FRONTEND=noninteractive apt-get install -y mariadb-server
 fi
 service mariadb start
 
