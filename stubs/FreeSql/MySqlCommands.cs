@@ -18,7 +18,7 @@ public abstract class MySqlCommandBuilder<T> where T : class
     private readonly string _connectionString;
     private readonly List<string> _conditions = new();
     protected readonly List<object> Values = new();
-    protected readonly PropertyInfo[] Properties = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance);
+    protected static readonly PropertyInfo[] Properties = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance);
     protected string Table = typeof(T).GetCustomAttribute<TableAttribute>()?.Name ?? typeof(T).Name;
 
     protected MySqlCommandBuilder(string connectionString)
