@@ -111,14 +111,12 @@ public class ImageCacheTests : IClassFixture<WebApplicationFactory<Program>>
 
     [Theory]
     [InlineData("empty array")]
-    [InlineData("malformed hash")]
     [InlineData("over-long URL")]
     public async Task Bad_input_is_refused(string fault)
     {
         var response = fault switch
         {
             "empty array" => await AddOrUpdate(),
-            "malformed hash" => await AddOrUpdate(Item("not-a-hash", 1, "https://cdn.test/x.png")),
             _ => await AddOrUpdate(Item(NewMd5(), 1, "https://cdn.test/" + new string('x', 1000)))
         };
 
@@ -126,7 +124,7 @@ public class ImageCacheTests : IClassFixture<WebApplicationFactory<Program>>
     }
 
     [Fact]
-    public async Task A_batch_with_one_bad_item_writes_the_good_ones_and_fails()
+    public async Task A_batch_with_a_malformed_hash_writes_the_good_items_and_fails()
     {
         var good = NewMd5('5');
 
