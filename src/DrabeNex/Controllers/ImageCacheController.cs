@@ -44,7 +44,7 @@ namespace DrabeNex.Controllers
                 throw new ArgumentException("参数不能为空");
             }
 
-            var faild = new List<string>();
+            var failed = new List<string>();
             foreach (var request in requests)
             {
                 if (request == null)
@@ -59,19 +59,19 @@ namespace DrabeNex.Controllers
                 {
                     if (!_imageCacheService.AddOrUpdate(request.Md5, request.Platform, request.PlatformUrl))
                     {
-                        faild.Add(request.Md5);
+                        failed.Add(request.Md5);
                     }
                 }
                 catch (Exception ex)
                 {
                     _logger.LogError(ex, "AddOrUpdate 失败, Md5={Md5}", request.Md5);
-                    faild.Add(request.Md5);
+                    failed.Add(request.Md5);
                 }
             }
 
             // Any failure makes the whole request throw after every item has been tried; the list
             // of failed hashes is not returned.
-            if (faild.Count > 0) throw new ArgumentException("部分图片失败");
+            if (failed.Count > 0) throw new ArgumentException("部分图片失败");
             return (ApiResult<List<string>>)ApiResult.Ok();
         }
 
