@@ -25,10 +25,9 @@ public class ImageCacheService : ISingletonDependency
 
     public ImageCacheDto? GetByMd5(string sourceUrlMd5, byte? platform = null)
     {
-        var sourceUrlMd5Value = NormalizeMd5(sourceUrlMd5);
         // A single hash still goes through the batch path, so it gets the same table choice and
         // platform filter; with no match the result is null.
-        return GetByMd5sInternal([sourceUrlMd5Value], platform).FirstOrDefault();
+        return GetByMd5sInternal([NormalizeMd5(sourceUrlMd5)], platform).FirstOrDefault();
     }
 
     public List<ImageCacheDto> GetByMd5s(IEnumerable<string> sourceUrlMd5s, byte? platform = null)
